@@ -1,0 +1,11 @@
+using System;
+
+namespace dralato.dlp.driver.interop
+{
+    internal class InvalidDlpException : Exception
+    {
+        public InvalidDlpException(string msg) : base(msg)
+        {
+        }
+    }
+}
