@@ -1,0 +1,359 @@
+/*
+ * STAND-IN, not the vendor's driver: a plain C replacement for the native library dralato.dlp.driver.dll and
+ * the DLP device behind it, neither of which can be had here. It simulates the devices that the setting
+ * DLP_STUB_DEVICES lists (ADAPTER=MAC pairs, comma-separated) so that src/DLPApi.cs and src/DLPDriver.cs can
+ * run and be tested. Every answer is computed from the arguments and the simulated device state.
+ * Built into the output folder by stubs/dlpstub.targets; see README.md.
+ */
+#include <math.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <unistd.h>
+
+enum { OK = 0, INVALID_LICENSE = 1, ERROR_COMMAND = 2, CANNOT_FIND_DLP = 254, UNKNOWN_ERROR = 255 };
+enum { COMM_ERROR = 1, DDR_OR_DMD_INITIAL_ERROR = 2, VERSION_ERROR = 4 };
+enum { DMD_NONE = 0, XGA = 1, FHD_G = 2, FHD_B = 3, DLP6500 = 14, DLP9000X = 15 };
+
+#define MAX_DEVICES 256
+#define DATA_BITS 64
+#define NPF_PREFIX "\\Device\\NPF_"
+
+typedef struct {
+    char adapter[64];
+    uint8_t mac[6];
+    uint32_t version, serial, custom_id, n, dmd, controller;
+    uint32_t start_row, rows, start_col, cols;
+    uint64_t buffered;
+} device;
+
+typedef struct {
+    device *dev; /* the device the last connect reached */
+    char adapter[64];
+    uint8_t adapter_mac[6], mac[6];
+    int open;
+} handle;
+
+static device devices[MAX_DEVICES];
+static int device_count = -1;
+
+static void parse_mac(const char *s, uint8_t *mac)
+{
+    unsigned v[6] = {0};
+    sscanf(s, "%x%*1[-:]%x%*1[-:]%x%*1[-:]%x%*1[-:]%x%*1[-:]%x", &v[0], &v[1], &v[2], &v[3], &v[4], &v[5]);
+    for (int i = 0; i < 6; i++)
+        mac[i] = (uint8_t)v[i];
+}
+
+static void full_window(device *d);
+
+/* Reads DLP_STUB_DEVICES once; each device then keeps its state for the life of the process. */
+static void load_devices(void)
+{
+    if (device_count >= 0)
+        return;
+    device_count = 0;
+    const char *env = getenv("DLP_STUB_DEVICES");
+    char *list = strdup(env ? env : ""), *save = NULL;
+    for (char *item = strtok_r(list, ",", &save); item && device_count < MAX_DEVICES; item = strtok_r(NULL, ",", &save)) {
+        char *eq = strchr(item, '=');
+        if (!eq)
+            continue;
+        device *d = &devices[device_count++];
+        *eq = 0;
+        snprintf(d->adapter, sizeof d->adapter, "%s", item);
+        parse_mac(eq + 1, d->mac);
+        d->version = 0x0102; /* factory values */
+        d->serial = (uint32_t)d->mac[3] << 16 | d->mac[4] << 8 | d->mac[5];
+        d->custom_id = 1;
+        d->n = 4;
+        d->dmd = FHD_G;
+        d->controller = 4;
+        full_window(d);
+    }
+    free(list);
+}
+
+static void geometry(const device *d, uint32_t *width, uint32_t *height, double *pixel)
+{
+    switch (d->dmd) {
+    case XGA: *width = 1024; *height = 768; *pixel = 13.68; break;
+    case FHD_G:
+    case FHD_B: *width = 1920; *height = 1080; *pixel = 10.8; break;
+    case DLP6500: *width = 1920; *height = 1080; *pixel = 7.56; break;
+    case DLP9000X: *width = 2560; *height = 1600; *pixel = 7.56; break;
+    default: *width = 0; *height = 0; *pixel = 0; break;
+    }
+}
+
+static uint32_t full_width(const device *d) { uint32_t w, h; double p; geometry(d, &w, &h, &p); return w; }
+static uint32_t full_height(const device *d) { uint32_t w, h; double p; geometry(d, &w, &h, &p); return h; }
+static double pixel_size(const device *d) { uint32_t w, h; double p; geometry(d, &w, &h, &p); return p; }
+static uint32_t stride_bits(const device *d) { return (full_width(d) + DATA_BITS - 1) / DATA_BITS * DATA_BITS; }
+/* The scan tilt angle: tan = 1/N (an N of 0 counts as 1). */
+static double angle(const device *d) { return atan(1.0 / (d->n ? d->n : 1)); }
+
+static void full_window(device *d)
+{
+    d->start_row = d->start_col = 0;
+    d->rows = full_height(d);
+    d->cols = full_width(d);
+}
+
+static int valid_dmd(uint32_t dmd)
+{
+    return dmd == DMD_NONE || dmd == XGA || dmd == FHD_G || dmd == FHD_B || dmd == DLP6500 || dmd == DLP9000X;
+}
+
+static const char *adapter_of(const char *npf_name)
+{
+    size_t len = strlen(NPF_PREFIX);
+    return strncmp(npf_name, NPF_PREFIX, len) == 0 ? npf_name + len : npf_name;
+}
+
+static device *find_device(const char *adapter, const uint8_t *mac)
+{
+    load_devices();
+    for (int i = 0; i < device_count; i++)
+        if (strcmp(devices[i].adapter, adapter) == 0 && memcmp(devices[i].mac, mac, 6) == 0)
+            return &devices[i];
+    return NULL;
+}
+
+/* adapter_mac NULL: read the adapter's MAC from /sys/class/net. */
+static handle *new_handle(const char *adapter, const uint8_t *adapter_mac, const uint8_t *mac)
+{
+    handle *h = calloc(1, sizeof *h);
+    snprintf(h->adapter, sizeof h->adapter, "%s", adapter);
+    memcpy(h->mac, mac, 6);
+    if (adapter_mac) {
+        memcpy(h->adapter_mac, adapter_mac, 6);
+    } else {
+        char path[128], text[32] = "";
+        snprintf(path, sizeof path, "/sys/class/net/%s/address", adapter);
+        FILE *f = fopen(path, "r");
+        if (f) {
+            if (fgets(text, sizeof text, f))
+                parse_mac(text, h->adapter_mac);
+            fclose(f);
+        }
+    }
+    return h;
+}
+
+/* Device commands need a handle whose link is open. */
+static int open_device(handle *h, device **d)
+{
+    if (!h)
+        return CANNOT_FIND_DLP;
+    if (!h->open)
+        return ERROR_COMMAND;
+    *d = h->dev;
+    return OK;
+}
+
+#define DEVICE(h) device *d; { int code_ = open_device(h, &d); if (code_ != OK) return code_; }
+
+/* ---- discovery and connection ---- */
+
+static int find_on_adapter(const char *npf_name, const uint8_t *adapter_mac, handle **list, int max, int *count)
+{
+    load_devices();
+    const char *adapter = adapter_of(npf_name);
+    *count = 0;
+    for (int i = 0; i < device_count && *count < max; i++)
+        if (strcmp(devices[i].adapter, adapter) == 0)
+            list[(*count)++] = new_handle(adapter, adapter_mac, devices[i].mac);
+    return *count ? OK : CANNOT_FIND_DLP;
+}
+
+int findDlpFromNpfName(const char *npf_name, const uint8_t *adapter_mac, handle **dlp)
+{
+    int count;
+    *dlp = NULL;
+    return find_on_adapter(npf_name, adapter_mac, dlp, 1, &count);
+}
+
+int findDlpFromNpfNameEx(const char *npf_name, const uint8_t *adapter_mac, handle **list, int *count)
+{
+    return find_on_adapter(npf_name, adapter_mac, list, MAX_DEVICES, count);
+}
+
+int findAllDevices(handle **list, int *count)
+{
+    load_devices();
+    for (*count = 0; *count < device_count; (*count)++)
+        list[*count] = new_handle(devices[*count].adapter, NULL, devices[*count].mac);
+    return *count ? OK : CANNOT_FIND_DLP;
+}
+
+int create(const char *npf_name, const uint8_t *adapter_mac, const uint8_t *mac, handle **dlp)
+{
+    *dlp = new_handle(adapter_of(npf_name), adapter_mac, mac);
+    return OK;
+}
+
+int connectDlp(handle *h, int32_t *status)
+{
+    if (!h)
+        return CANNOT_FIND_DLP;
+    h->dev = find_device(h->adapter, h->mac);
+    h->open = h->dev != NULL;
+    if (!h->dev) {
+        *status = COMM_ERROR;
+        return OK;
+    }
+    *status = (h->dev->dmd == DMD_NONE ? DDR_OR_DMD_INITIAL_ERROR : 0) | (h->dev->version == 0 ? VERSION_ERROR : 0);
+    full_window(h->dev);
+    return OK;
+}
+
+int closeDlp(handle *h)
+{
+    if (!h)
+        return CANNOT_FIND_DLP;
+    h->open = 0;
+    return OK;
+}
+
+int releaseDlp(handle **h)
+{
+    if (!h || !*h)
+        return CANNOT_FIND_DLP;
+    free(*h);
+    *h = NULL;
+    return OK;
+}
+
+int resetDlp(handle *h, uint8_t *success)
+{
+    DEVICE(h);
+    full_window(d);
+    d->buffered = 0;
+    *success = 1;
+    return OK;
+}
+
+int getDlpMac(handle *h, uint8_t *mac)
+{
+    if (!h)
+        return CANNOT_FIND_DLP;
+    memcpy(mac, h->dev ? h->dev->mac : h->mac, 6);
+    return OK;
+}
+
+int getNetworkInterfaceMac(handle *h, uint8_t *mac)
+{
+    if (!h)
+        return CANNOT_FIND_DLP;
+    memcpy(mac, h->adapter_mac, 6);
+    return OK;
+}
+
+/* ---- device information ---- */
+
+int getVersion(handle *h, uint32_t *v) { DEVICE(h); *v = d->version; return OK; }
+int getSerialNo(handle *h, uint32_t *v) { DEVICE(h); *v = d->serial; return OK; }
+int getCustomId(handle *h, uint32_t *v) { DEVICE(h); *v = d->custom_id; return OK; }
+int getN(handle *h, uint32_t *v) { DEVICE(h); *v = d->n; return OK; }
+int getDmdType(handle *h, uint32_t *v) { DEVICE(h); *v = d->dmd; return OK; }
+int getControllerVersion(handle *h, uint32_t *v) { DEVICE(h); *v = d->controller; return OK; }
+int getRad(handle *h, double *v) { DEVICE(h); *v = angle(d); return OK; }
+int getSin(handle *h, double *v) { DEVICE(h); *v = sin(angle(d)); return OK; }
+int getCos(handle *h, double *v) { DEVICE(h); *v = cos(angle(d)); return OK; }
+int getTan(handle *h, double *v) { DEVICE(h); *v = tan(angle(d)); return OK; }
+int getCot(handle *h, double *v) { DEVICE(h); *v = 1.0 / tan(angle(d)); return OK; }
+int getPixelSize(handle *h, double *v) { DEVICE(h); *v = pixel_size(d); return OK; }
+int getGridSize(handle *h, double *v) { DEVICE(h); *v = pixel_size(d) * sin(angle(d)); return OK; }
+int getStrideBits(handle *h, uint32_t *v) { DEVICE(h); *v = stride_bits(d); return OK; }
+int getPaddingBits(handle *h, int32_t *v) { DEVICE(h); *v = (int32_t)(stride_bits(d) - full_width(d)); return OK; }
+int getDataBitsWidth(handle *h, uint32_t *v) { DEVICE(h); *v = DATA_BITS; return OK; }
+/* Triangle data carries half a pixel's facula, packed in half the data word. */
+int getTriangleDataBitsWidth(handle *h, uint32_t *v) { DEVICE(h); *v = DATA_BITS / 2; return OK; }
+/* The facula of one pixel is a square of the pixel size turned by the scan angle. */
+int getFaculaBoundingBoxWidth(handle *h, double *v) { DEVICE(h); *v = pixel_size(d) * (cos(angle(d)) + sin(angle(d))); return OK; }
+int getFaculaBoundingBoxHeight(handle *h, double *v) { DEVICE(h); *v = pixel_size(d) * (cos(angle(d)) + sin(angle(d))); return OK; }
+int getTriangleFaculaBoundingBoxWidth(handle *h, double *v) { DEVICE(h); *v = pixel_size(d) * cos(angle(d)); return OK; }
+
+int getFullArea(handle *h, uint32_t *width, uint32_t *height)
+{
+    DEVICE(h);
+    *width = full_width(d);
+    *height = full_height(d);
+    return OK;
+}
+
+/* ---- factory settings ---- */
+
+int setVersion(handle *h, uint32_t version, uint32_t n, uint32_t dmd, uint32_t controller, uint8_t *success)
+{
+    DEVICE(h);
+    if (!valid_dmd(dmd))
+        return ERROR_COMMAND;
+    d->version = version;
+    d->n = n;
+    d->dmd = dmd;
+    d->controller = controller;
+    *success = 1;
+    return OK;
+}
+
+int setCustomerID(handle *h, uint32_t custom_id, uint32_t serial, uint8_t *success)
+{
+    DEVICE(h);
+    d->custom_id = custom_id;
+    d->serial = serial;
+    *success = 1;
+    return OK;
+}
+
+int setMacAddress(handle *h, uint32_t last_byte, uint8_t *success)
+{
+    DEVICE(h);
+    if (last_byte > 0xFF)
+        return ERROR_COMMAND;
+    d->mac[5] = (uint8_t)last_byte;
+    memcpy(h->mac, d->mac, 6);
+    *success = 1;
+    return OK;
+}
+
+/* ---- licence: a licence server's stand-in, which always refuses ---- */
+
+int dlp_getLicenseDescription(char *text, int32_t *len)
+{
+    const char *description = "No valid licence is installed.";
+    *len = (int32_t)strlen(description);
+    memcpy(text, description, (size_t)*len + 1);
+    return 0;
+}
+
+int dlp_getLicenseInfo(const char **info)
+{
+    static char request[320];
+    char host[256] = "";
+    gethostname(host, sizeof host - 1);
+    snprintf(request, sizeof request, "Licence request for host %s", host);
+    *info = request;
+    return 0;
+}
+
+int dlp_updateLicense(const char *licence)
+{
+    (void)licence;
+    return 1;
+}
+
+int dlp_encrypt(handle *h, int32_t *result)
+{
+    if (!h)
+        return CANNOT_FIND_DLP;
+    *result = 0;
+    return INVALID_LICENSE;
+}
+
+void dlp_is_systenm_administrator(int32_t *result)
+{
+    *result = geteuid() == 0;
+}
