@@ -358,7 +358,7 @@ namespace dralato.dlp.driver.interop
                         n = ((uint)1 << (int)(n)) - 1;
                     }
                     if (rows == 0 || rows % n != 0)
-                        throw new Exception($"Controller version:{ControllerVersion}.dlp rows :{rows} must be divided by {N}");
+                        throw new Exception($"Controller version:{ControllerVersion}.dlp rows :{rows} must be divided by {n}");
                 }
                 else
                 {

@@ -18,13 +18,18 @@ enum { DMD_NONE = 0, XGA = 1, FHD_G = 2, FHD_B = 3, DLP6500 = 14, DLP9000X = 15 
 
 #define MAX_DEVICES 256
 #define DATA_BITS 64
+#define DDR_ROWS 32768 /* rows one DDR holds; the device has two */
+#define FIRMWARE_CHUNK 4096
 #define NPF_PREFIX "\\Device\\NPF_"
 
 typedef struct {
     char adapter[64];
     uint8_t mac[6];
     uint32_t version, serial, custom_id, n, dmd, controller;
-    uint32_t start_row, rows, start_col, cols;
+    uint32_t start_row, rows, start_col, cols, data_start_line, trigger, interval, pitch;
+    uint8_t display_mode[3];
+    int floated, overclock, self_protection, compensation, reduce_ratio, overflow, mask_loaded;
+    uint32_t reduce[4], regs[256], ready_threshold;
     uint64_t buffered;
 } device;
 
@@ -33,7 +38,20 @@ typedef struct {
     char adapter[64];
     uint8_t adapter_mac[6], mac[6];
     int open;
+    int32_t packet_size, packet_count, packet_interval, transmission;
 } handle;
+
+typedef struct {
+    uint8_t inverse, mirror, reverse;
+} display_mode;
+
+typedef struct {
+    uint8_t all_ddr_init, self_protection, reserved, over_speed, ddr1_full, ddr0_full, ddr1_init, ddr0_init;
+    uint8_t self_protection_on, dmd_init_done, compress_data_done, data_ready, data_inner_ready, encry_ok;
+    uint32_t inner_connected_dmd;
+    uint8_t data_overflow, overclock_mode, uniformity_mask_load;
+    int32_t origin_data;
+} ram_state;
 
 static device devices[MAX_DEVICES];
 static int device_count = -1;
@@ -70,6 +88,9 @@ static void load_devices(void)
         d->n = 4;
         d->dmd = FHD_G;
         d->controller = 4;
+        d->interval = 10;
+        d->pitch = 1;
+        d->ready_threshold = 1;
         full_window(d);
     }
     free(list);
@@ -127,6 +148,8 @@ static handle *new_handle(const char *adapter, const uint8_t *adapter_mac, const
     handle *h = calloc(1, sizeof *h);
     snprintf(h->adapter, sizeof h->adapter, "%s", adapter);
     memcpy(h->mac, mac, 6);
+    h->packet_size = 1024;
+    h->packet_count = 16;
     if (adapter_mac) {
         memcpy(h->adapter_mac, adapter_mac, 6);
     } else {
@@ -204,6 +227,7 @@ int connectDlp(handle *h, int32_t *status)
         *status = COMM_ERROR;
         return OK;
     }
+    h->dev->floated = 0;
     *status = (h->dev->dmd == DMD_NONE ? DDR_OR_DMD_INITIAL_ERROR : 0) | (h->dev->version == 0 ? VERSION_ERROR : 0);
     full_window(h->dev);
     return OK;
@@ -231,6 +255,7 @@ int resetDlp(handle *h, uint8_t *success)
     DEVICE(h);
     full_window(d);
     d->buffered = 0;
+    d->overflow = 0;
     *success = 1;
     return OK;
 }
@@ -316,6 +341,252 @@ int setMacAddress(handle *h, uint32_t last_byte, uint8_t *success)
     d->mac[5] = (uint8_t)last_byte;
     memcpy(h->mac, d->mac, 6);
     *success = 1;
+    return OK;
+}
+
+/* ---- display window and triggering ---- */
+
+int getDisplayArea(handle *h, uint32_t *rows, uint32_t *columns)
+{
+    DEVICE(h);
+    *rows = d->rows;
+    *columns = d->cols;
+    return OK;
+}
+
+/* A window past the DMD's edge is declined. */
+int setDisplayRows(handle *h, uint32_t start, uint32_t rows, uint8_t *success)
+{
+    DEVICE(h);
+    *success = rows > 0 && (uint64_t)start + rows <= full_height(d);
+    if (*success) {
+        d->start_row = start;
+        d->rows = rows;
+    }
+    return OK;
+}
+
+int setDisplayColumns(handle *h, uint32_t start, uint32_t columns, uint8_t *success)
+{
+    DEVICE(h);
+    *success = columns > 0 && (uint64_t)start + columns <= full_width(d);
+    if (*success) {
+        d->start_col = start;
+        d->cols = columns;
+    }
+    return OK;
+}
+
+int setDataStartLine(handle *h, uint32_t line, uint8_t *success)
+{
+    DEVICE(h);
+    d->data_start_line = line;
+    *success = 1;
+    return OK;
+}
+
+int setDisplayMode(handle *h, display_mode mode, uint8_t *success)
+{
+    DEVICE(h);
+    d->display_mode[0] = mode.inverse;
+    d->display_mode[1] = mode.mirror;
+    d->display_mode[2] = mode.reverse;
+    *success = 1;
+    return OK;
+}
+
+/* Floats the mirrors: the DMD is no longer initialised until the next connect. */
+int floatDlp(handle *h, uint8_t *success)
+{
+    DEVICE(h);
+    d->floated = 1;
+    *success = 1;
+    return OK;
+}
+
+int setTriggerMode(handle *h, uint32_t mode, uint8_t *success)
+{
+    DEVICE(h);
+    if (mode > 3)
+        return ERROR_COMMAND;
+    d->trigger = mode;
+    *success = 1;
+    return OK;
+}
+
+int setDlpSimulateTriggerInterval(handle *h, uint32_t interval, uint8_t *success)
+{
+    DEVICE(h);
+    *success = interval > 0;
+    if (*success)
+        d->interval = interval;
+    return OK;
+}
+
+int setTriggerPitch(handle *h, uint32_t pitch, uint8_t *success)
+{
+    DEVICE(h);
+    d->pitch = pitch;
+    *success = 1;
+    return OK;
+}
+
+/* One grid a trigger interval, over the rows given. */
+int getBaseVelocity(handle *h, uint32_t start_rows, uint32_t total_rows, double *velocity)
+{
+    DEVICE(h);
+    if (total_rows < start_rows)
+        return ERROR_COMMAND;
+    *velocity = pixel_size(d) * sin(angle(d)) * (total_rows - start_rows) / d->interval;
+    return OK;
+}
+
+/* ---- status and registers ---- */
+
+/* The DMD runs too fast when the trigger interval is under 2 ms, or under 1 ms when overclocked. */
+static int over_speed(const device *d) { return d->interval < (d->overclock ? 1u : 2u); }
+
+int getRamState(handle *h, ram_state *state, uint8_t *success)
+{
+    DEVICE(h);
+    memset(state, 0, sizeof *state);
+    state->all_ddr_init = state->ddr0_init = state->ddr1_init = d->dmd != DMD_NONE;
+    state->dmd_init_done = d->dmd != DMD_NONE && !d->floated;
+    state->over_speed = over_speed(d);
+    state->self_protection_on = d->self_protection;
+    state->self_protection = d->self_protection && over_speed(d);
+    state->ddr0_full = d->buffered >= DDR_ROWS;
+    state->ddr1_full = d->buffered >= 2 * DDR_ROWS;
+    state->compress_data_done = d->buffered > 0;
+    state->data_ready = state->data_inner_ready = d->buffered >= d->ready_threshold;
+    state->inner_connected_dmd = d->dmd;
+    state->data_overflow = d->overflow;
+    state->overclock_mode = d->overclock;
+    state->uniformity_mask_load = d->mask_loaded;
+    state->origin_data = (int32_t)d->regs[0];
+    *success = 1;
+    return OK;
+}
+
+int getTemperature(handle *h, double *temperature)
+{
+    DEVICE(h);
+    *temperature = 30.0 + (d->overclock ? 10.0 : 0.0) + (d->trigger ? 5.0 : 0.0);
+    return OK;
+}
+
+int getDlpReg(handle *h, uint32_t id, uint32_t *value)
+{
+    DEVICE(h);
+    if (id >= 256)
+        return ERROR_COMMAND;
+    *value = d->regs[id];
+    return OK;
+}
+
+int setDlpReg(handle *h, uint32_t id, uint32_t value, uint8_t *success)
+{
+    DEVICE(h);
+    if (id >= 256)
+        return ERROR_COMMAND;
+    d->regs[id] = value;
+    *success = 1;
+    return OK;
+}
+
+int getSelfProtectionEnableStatus(handle *h, uint8_t *enabled)
+{
+    DEVICE(h);
+    *enabled = (uint8_t)d->self_protection;
+    return OK;
+}
+
+int setSelfProtectionEnableStatus(handle *h, uint8_t enabled, uint8_t *success)
+{
+    DEVICE(h);
+    d->self_protection = enabled != 0;
+    *success = 1;
+    return OK;
+}
+
+/* The compensation register takes a pixel size of 0 to 255, and 0 when compensation is off. */
+int setCompensationValue(handle *h, uint8_t compensate, int32_t *pixel, uint8_t *success)
+{
+    DEVICE(h);
+    d->compensation = !compensate ? 0 : *pixel < 0 ? 0 : *pixel > 255 ? 255 : *pixel;
+    *pixel = d->compensation;
+    *success = 1;
+    return OK;
+}
+
+/* ---- transmission: kept per handle, on any handle ---- */
+
+#define HANDLE_SETTING(get, set, field, valid)                                     \
+    int get(handle *h, int32_t *value)                                             \
+    {                                                                              \
+        if (!h)                                                                    \
+            return CANNOT_FIND_DLP;                                                \
+        *value = h->field;                                                         \
+        return OK;                                                                 \
+    }                                                                              \
+    int set(handle *h, int32_t value)                                              \
+    {                                                                              \
+        if (!h)                                                                    \
+            return CANNOT_FIND_DLP;                                                \
+        if (!(valid))                                                              \
+            return ERROR_COMMAND;                                                  \
+        h->field = value;                                                          \
+        return OK;                                                                 \
+    }
+
+HANDLE_SETTING(getPacketSize, setPacketSize, packet_size, value >= 64 && value <= 9000)
+HANDLE_SETTING(getPacketCount, setPacketCount, packet_count, value >= 1)
+HANDLE_SETTING(getPacketInterval, setPacketInterval, packet_interval, value >= 0)
+HANDLE_SETTING(getTransmissionMode, setTransmissionMode, transmission, value == 0 || value == 1)
+
+/* ---- overclock, brightness reduction, firmware ---- */
+
+int setOverclock(handle *h, uint8_t enable, uint8_t *success)
+{
+    DEVICE(h);
+    d->overclock = enable != 0;
+    *success = 1;
+    return OK;
+}
+
+int setReduceRatio(handle *h, uint32_t ratio, uint8_t *success)
+{
+    DEVICE(h);
+    if (ratio > 3)
+        return ERROR_COMMAND;
+    d->reduce_ratio = (int)ratio;
+    *success = 1;
+    return OK;
+}
+
+int setReduceParameter(handle *h, uint32_t row_offset, uint32_t total_rows, uint32_t cols_start, uint32_t cols_end, uint8_t *success)
+{
+    DEVICE(h);
+    *success = cols_start <= cols_end && cols_end <= full_width(d) && (uint64_t)row_offset + total_rows <= full_height(d);
+    if (*success) {
+        d->reduce[0] = row_offset;
+        d->reduce[1] = total_rows;
+        d->reduce[2] = cols_start;
+        d->reduce[3] = cols_end;
+    }
+    return OK;
+}
+
+int updateFireware(handle *h, const uint8_t *data, int32_t length, void (*progress)(int32_t, int32_t, int32_t))
+{
+    DEVICE(h);
+    if (!data || length <= 0)
+        return ERROR_COMMAND;
+    for (int32_t written = 0; written < length;) {
+        written += length - written < FIRMWARE_CHUNK ? length - written : FIRMWARE_CHUNK;
+        if (progress)
+            progress(written, length, 0);
+    }
     return OK;
 }
 
