@@ -28,8 +28,10 @@ typedef struct {
     uint32_t version, serial, custom_id, n, dmd, controller;
     uint32_t start_row, rows, start_col, cols, data_start_line, trigger, interval, pitch;
     uint8_t display_mode[3];
-    int floated, overclock, self_protection, compensation, reduce_ratio, overflow, mask_loaded;
-    uint32_t reduce[4], regs[256], ready_threshold;
+    int floated, overclock, self_protection, compensation, reduce_ratio, overflow, mask_loaded, mask_enable;
+    int32_t mask_offset;
+    uint8_t *mask;
+    uint32_t reduce[4], regs[256], ready_threshold, pso_count;
     uint64_t buffered;
 } device;
 
@@ -589,6 +591,220 @@ int updateFireware(handle *h, const uint8_t *data, int32_t length, void (*progre
     }
     return OK;
 }
+
+/* ---- GLE: this stand-in's run-length format, pairs of (count 1 to 255, byte) ---- */
+
+/* The expanded size, or -1 when the data is not well formed. */
+static int64_t gle_expanded_size(const uint8_t *gle, int64_t len)
+{
+    int64_t size = 0;
+    if (len < 0 || len % 2 || (len && !gle))
+        return -1;
+    for (int64_t i = 0; i < len; i += 2) {
+        if (gle[i] == 0)
+            return -1;
+        size += gle[i];
+    }
+    return size;
+}
+
+int compressGLE(const uint8_t *data, int32_t len, uint8_t *gle, int32_t *gle_len)
+{
+    if (len < 0 || (len && (!data || !gle)))
+        return ERROR_COMMAND;
+    *gle_len = 0;
+    for (int32_t i = 0, run; i < len; i += run) {
+        for (run = 1; i + run < len && run < 255 && data[i + run] == data[i]; run++)
+            ;
+        gle[(*gle_len)++] = (uint8_t)run;
+        gle[(*gle_len)++] = data[i];
+    }
+    return OK;
+}
+
+int decompressGLE(const uint8_t *gle, int32_t len, uint8_t *data, int32_t *data_len)
+{
+    if (gle_expanded_size(gle, len) < 0)
+        return UNKNOWN_ERROR;
+    *data_len = 0;
+    for (int32_t i = 0; i < len; i += 2) {
+        memset(data + *data_len, gle[i + 1], gle[i]);
+        *data_len += gle[i];
+    }
+    return OK;
+}
+
+/* ---- sending, showing and pulses ---- */
+
+/* Buffers rows in the two DDRs; what does not fit is lost and flagged. */
+static void buffer_rows(device *d, uint64_t rows)
+{
+    d->buffered += rows;
+    if (d->buffered > 2 * DDR_ROWS) {
+        d->buffered = 2 * DDR_ROWS;
+        d->overflow = 1;
+    }
+}
+
+int sendData(handle *h, const uint8_t *gle, uint64_t len, int32_t *taken)
+{
+    DEVICE(h);
+    int64_t size = gle_expanded_size(gle, (int64_t)len);
+    if (size < 0)
+        return UNKNOWN_ERROR;
+    if (stride_bits(d) == 0)
+        return ERROR_COMMAND;
+    buffer_rows(d, (uint64_t)size / (stride_bits(d) / 8));
+    *taken = (int32_t)len;
+    return OK;
+}
+
+int sendStripGleData(handle *h, const uint8_t *gle, uint64_t len, int32_t strip_rows, int32_t *taken)
+{
+    DEVICE(h);
+    if (gle_expanded_size(gle, (int64_t)len) < 0)
+        return UNKNOWN_ERROR;
+    if (strip_rows < 0)
+        return ERROR_COMMAND;
+    buffer_rows(d, (uint64_t)strip_rows);
+    *taken = (int32_t)len;
+    return OK;
+}
+
+int GetSendDataHandler(void **handler)
+{
+    *handler = (void *)sendData;
+    return OK;
+}
+
+/* A frame of one bit a pixel fills the DMD: stride bits / 8 bytes a row, full height rows. */
+int showBitmap(handle *h, const uint8_t *data, uint64_t len, int32_t *taken)
+{
+    DEVICE(h);
+    uint64_t frame = (uint64_t)stride_bits(d) / 8 * full_height(d);
+    if (!data || frame == 0)
+        return ERROR_COMMAND;
+    *taken = (int32_t)(len < frame ? len : frame);
+    return OK;
+}
+
+int showBitmapEx(handle *h, const uint8_t *data, int32_t stride, int32_t height, uint64_t len, int32_t *taken)
+{
+    DEVICE(h);
+    if (!data || stride <= 0 || height <= 0 || (uint64_t)stride * height > len || full_height(d) == 0)
+        return ERROR_COMMAND;
+    *taken = stride * (height < (int32_t)full_height(d) ? height : (int32_t)full_height(d));
+    return OK;
+}
+
+/* Each pulse shows one buffered row. */
+int setSimPsoCount(handle *h, uint32_t count, int32_t *success)
+{
+    DEVICE(h);
+    d->pso_count += count;
+    d->buffered -= count < d->buffered ? count : d->buffered;
+    *success = 1;
+    return OK;
+}
+
+int getPsoCount(handle *h, uint32_t *count) { DEVICE(h); *count = d->pso_count; return OK; }
+int getRemainedRows(handle *h, uint32_t *rows) { DEVICE(h); *rows = (uint32_t)d->buffered; return OK; }
+int getRemaindPsoCount(handle *h, uint32_t *count) { DEVICE(h); *count = (uint32_t)d->buffered; return OK; }
+
+int setDataReadyThresholdRows(handle *h, uint32_t rows, uint8_t *success)
+{
+    DEVICE(h);
+    d->ready_threshold = rows;
+    *success = 1;
+    return OK;
+}
+
+int checkDataReady(handle *h, uint32_t rows, uint8_t *ready, uint8_t *success)
+{
+    DEVICE(h);
+    *ready = d->buffered >= rows;
+    *success = 1;
+    return OK;
+}
+
+/* ---- scan data ---- */
+
+/* Cuts the bitmap into strips as wide as the DMD; each bitmap row becomes one row of stride bits. */
+int generateScanDataFromBitmap(handle *h, const uint8_t *bmp, int32_t bits_per_pixel, int32_t stride, int32_t height,
+                               uint8_t *scan, int32_t *strip_size, int32_t *strip_count, int32_t direction)
+{
+    DEVICE(h);
+    uint32_t width = full_width(d), row_bytes = stride_bits(d) / 8;
+    if ((bits_per_pixel != 1 && bits_per_pixel != 8) || width == 0 || stride <= 0 || height <= 0 || direction < 0 || direction > 1)
+        return ERROR_COMMAND;
+    int64_t pixels = (int64_t)stride * 8 / bits_per_pixel;
+    *strip_count = (int32_t)((pixels + width - 1) / width);
+    *strip_size = (int32_t)(row_bytes * height);
+    memset(scan, 0, (size_t)*strip_size * *strip_count);
+    for (int32_t y = 0; y < height; y++) {
+        const uint8_t *row = bmp + (int64_t)y * stride;
+        uint8_t *out = scan + (int64_t)(direction ? height - 1 - y : y) * row_bytes;
+        for (int64_t x = 0; x < pixels; x++) {
+            int lit = bits_per_pixel == 1 ? row[x / 8] >> (7 - x % 8) & 1 : row[x] != 0;
+            uint32_t column = (uint32_t)(x % width);
+            if (lit)
+                out[x / width * *strip_size + column / 8] |= (uint8_t)(0x80 >> column % 8);
+        }
+    }
+    return OK;
+}
+
+/* ---- uniformity ---- */
+
+int sendUniformityMask(handle *h, const uint8_t *mask, int32_t stride, int32_t height, uint64_t len, int32_t *taken)
+{
+    DEVICE(h);
+    if (!mask || stride <= 0 || height <= 0 || (uint64_t)stride * height > len)
+        return ERROR_COMMAND;
+    *taken = stride * height;
+    free(d->mask);
+    d->mask = malloc((size_t)*taken);
+    memcpy(d->mask, mask, (size_t)*taken);
+    d->mask_loaded = 1;
+    return OK;
+}
+
+/* One mask byte a percent value, percent x 255 / 100, in reverse order when flipped. */
+int setUniformity(handle *h, const int32_t *percent, int32_t count, uint32_t mode, uint8_t flip, int32_t *len, uint8_t *result)
+{
+    DEVICE(h);
+    if (mode > 1 || count < 0 || (count && !percent))
+        return ERROR_COMMAND;
+    for (int32_t i = 0; i < count; i++)
+        if (percent[i] < 0 || percent[i] > 100)
+            return ERROR_COMMAND;
+    for (int32_t i = 0; result && i < count; i++)
+        result[flip ? count - 1 - i : i] = (uint8_t)(percent[i] * 255 / 100);
+    *len = count;
+    return OK;
+}
+
+/* An offset past the DMD's edge is declined. */
+int setUniformityMaskOffset(handle *h, int32_t offset, uint8_t *success)
+{
+    DEVICE(h);
+    *success = offset >= 0 && (uint32_t)offset < full_height(d);
+    if (*success)
+        d->mask_offset = offset;
+    return OK;
+}
+
+int getUniformityMaskOffset(handle *h, int32_t *offset) { DEVICE(h); *offset = d->mask_offset; return OK; }
+
+int setUniformityMaskEnable(handle *h, uint8_t enable, uint8_t *success)
+{
+    DEVICE(h);
+    d->mask_enable = enable != 0;
+    *success = 1;
+    return OK;
+}
+
+int getUniformityMaskEnable(handle *h, uint8_t *enable) { DEVICE(h); *enable = (uint8_t)d->mask_enable; return OK; }
 
 /* ---- licence: a licence server's stand-in, which always refuses ---- */
 
