@@ -116,6 +116,8 @@ static double pixel_size(const device *d) { uint32_t w, h; double p; geometry(d,
 static uint32_t stride_bits(const device *d) { return (full_width(d) + DATA_BITS - 1) / DATA_BITS * DATA_BITS; }
 /* The scan tilt angle: tan = 1/N (an N of 0 counts as 1). */
 static double angle(const device *d) { return atan(1.0 / (d->n ? d->n : 1)); }
+/* The distance the image moves with one row: the pixel size times the sine of the scan angle. */
+static double grid_size(const device *d) { return pixel_size(d) * sin(angle(d)); }
 
 static void full_window(device *d)
 {
@@ -292,7 +294,7 @@ int getCos(handle *h, double *v) { DEVICE(h); *v = cos(angle(d)); return OK; }
 int getTan(handle *h, double *v) { DEVICE(h); *v = tan(angle(d)); return OK; }
 int getCot(handle *h, double *v) { DEVICE(h); *v = 1.0 / tan(angle(d)); return OK; }
 int getPixelSize(handle *h, double *v) { DEVICE(h); *v = pixel_size(d); return OK; }
-int getGridSize(handle *h, double *v) { DEVICE(h); *v = pixel_size(d) * sin(angle(d)); return OK; }
+int getGridSize(handle *h, double *v) { DEVICE(h); *v = grid_size(d); return OK; }
 int getStrideBits(handle *h, uint32_t *v) { DEVICE(h); *v = stride_bits(d); return OK; }
 int getPaddingBits(handle *h, int32_t *v) { DEVICE(h); *v = (int32_t)(stride_bits(d) - full_width(d)); return OK; }
 int getDataBitsWidth(handle *h, uint32_t *v) { DEVICE(h); *v = DATA_BITS; return OK; }
@@ -356,26 +358,27 @@ int getDisplayArea(handle *h, uint32_t *rows, uint32_t *columns)
     return OK;
 }
 
-/* A window past the DMD's edge is declined. */
+/* Keeps a window of count lines from start; one past the DMD's edge (limit) is declined. */
+static uint8_t set_window(uint32_t *first, uint32_t *lines, uint32_t start, uint32_t count, uint32_t limit)
+{
+    if (count == 0 || (uint64_t)start + count > limit)
+        return 0;
+    *first = start;
+    *lines = count;
+    return 1;
+}
+
 int setDisplayRows(handle *h, uint32_t start, uint32_t rows, uint8_t *success)
 {
     DEVICE(h);
-    *success = rows > 0 && (uint64_t)start + rows <= full_height(d);
-    if (*success) {
-        d->start_row = start;
-        d->rows = rows;
-    }
+    *success = set_window(&d->start_row, &d->rows, start, rows, full_height(d));
     return OK;
 }
 
 int setDisplayColumns(handle *h, uint32_t start, uint32_t columns, uint8_t *success)
 {
     DEVICE(h);
-    *success = columns > 0 && (uint64_t)start + columns <= full_width(d);
-    if (*success) {
-        d->start_col = start;
-        d->cols = columns;
-    }
+    *success = set_window(&d->start_col, &d->cols, start, columns, full_width(d));
     return OK;
 }
 
@@ -439,7 +442,7 @@ int getBaseVelocity(handle *h, uint32_t start_rows, uint32_t total_rows, double 
     DEVICE(h);
     if (total_rows < start_rows)
         return ERROR_COMMAND;
-    *velocity = pixel_size(d) * sin(angle(d)) * (total_rows - start_rows) / d->interval;
+    *velocity = grid_size(d) * (total_rows - start_rows) / d->interval;
     return OK;
 }
 
