@@ -147,7 +147,7 @@ namespace dralato.dlp.driver.interop
         [return: MarshalAsAttribute(UnmanagedType.I4)]
         internal extern static ERROR_CODE SendData(IntPtr dlp, [MarshalAs(UnmanagedType.LPArray), In] byte[] gle, UInt64 len, [MarshalAsAttribute(UnmanagedType.I4)] out int resetDataLen);
 
-        [DllImport(m_assemblyName, EntryPoint = "sendData", CharSet = m_targetCharSet, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(m_assemblyName, EntryPoint = "sendData", CharSet = m_targetCharSet)]
         [return: MarshalAsAttribute(UnmanagedType.I4)]
         internal extern static ERROR_CODE SendData(IntPtr dlp, IntPtr gle, UInt64 len, [MarshalAsAttribute(UnmanagedType.I4)] out int resetLength);
 
@@ -155,7 +155,7 @@ namespace dralato.dlp.driver.interop
         [return: MarshalAsAttribute(UnmanagedType.I4)]
         internal extern static ERROR_CODE SendStripGleData(IntPtr dlp, [MarshalAs(UnmanagedType.LPArray), In] byte[] gle, UInt64 len, int stripRows, [MarshalAsAttribute(UnmanagedType.I4)] out int resetDataLen);
 
-        [DllImport(m_assemblyName, EntryPoint = "sendStripGleData", CharSet = m_targetCharSet, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(m_assemblyName, EntryPoint = "sendStripGleData", CharSet = m_targetCharSet)]
         [return: MarshalAsAttribute(UnmanagedType.I4)]
         internal extern static ERROR_CODE SendStripGleData(IntPtr dlp, IntPtr gle, UInt64 len, int stripRows, [MarshalAsAttribute(UnmanagedType.I4)] out int resetLength);
 
@@ -223,7 +223,7 @@ namespace dralato.dlp.driver.interop
         internal extern static ERROR_CODE CreateSimulate(string networkInterfaceNetName, [MarshalAs(UnmanagedType.LPArray, SizeConst = 6), In] byte[] networkInterfaceMac, out IntPtr dlp);
 
         [DllImport(m_assemblyName, EntryPoint = "setSimPsoCount", CharSet = m_targetCharSet)]
-        internal extern static ERROR_CODE SetSimPsoCount(IntPtr dlp, UInt32 count, out bool sucess);
+        internal extern static ERROR_CODE SetSimPsoCount(IntPtr dlp, UInt32 count, [MarshalAs(UnmanagedType.I1)] out bool sucess);
         #endregion
 
         #region GLE handlers

@@ -701,7 +701,7 @@ int showBitmapEx(handle *h, const uint8_t *data, int32_t stride, int32_t height,
 }
 
 /* Each pulse shows one buffered row. */
-int setSimPsoCount(handle *h, uint32_t count, int32_t *success)
+int setSimPsoCount(handle *h, uint32_t count, uint8_t *success)
 {
     DEVICE(h);
     d->pso_count += count;
