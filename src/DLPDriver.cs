@@ -223,7 +223,7 @@ namespace dralato.dlp.driver.interop
             lock (this)
             {
                 CheckErrorCode(DLPApi.Connect(_dlpPtr, out status));
-                if (raiseErrorIfNotOk && status != (ConnectStatus)0)
+                if (raiseErrorIfNotOk && status != ConnectStatus.CONNECT_OK)
                 {
                     Close();
                     return false;
@@ -371,7 +371,7 @@ namespace dralato.dlp.driver.interop
                     }
                     // Rounds rows down to a multiple of n, never below n. With n = 7, 20 becomes
                     // 14 and 5 becomes 7.
-                    rows = (uint)(rows / n) * n;
+                    rows = rows / n * n;
                     if (rows == 0)
                         rows = n;
                 }
@@ -471,8 +471,7 @@ namespace dralato.dlp.driver.interop
         /// </summary>
         public bool GetRamState(out RamState status)
         {
-            RamState tstatus;
-            tstatus = default;
+            RamState tstatus = default;
             var result = TrySendCommand(() =>
             {
                 CheckErrorCode(DLPApi.GetRamState(_dlpPtr, out tstatus, out var dlpre));
