@@ -251,8 +251,8 @@ namespace dralato.dlp.driver.interop
         {
             lock (this)
             {
-                CheckErrorCode(DLPApi.Reset(_dlpPtr, out var force));
-                return force;
+                CheckErrorCode(DLPApi.Reset(_dlpPtr, out var dlpre));
+                return dlpre;
             }
         }
         public bool EncryptProcess()
@@ -1189,7 +1189,7 @@ namespace dralato.dlp.driver.interop
             {
                 return -1;
             }
-            var ptrFw = GCHandle.Alloc(percent, GCHandleType.Pinned);
+            var percentHandle = GCHandle.Alloc(percent, GCHandleType.Pinned);
             try
             {
                 return TrySendCommand(() =>
@@ -1201,8 +1201,8 @@ namespace dralato.dlp.driver.interop
             }
             finally
             {
-                if (ptrFw.IsAllocated)
-                    ptrFw.Free();
+                if (percentHandle.IsAllocated)
+                    percentHandle.Free();
             }
         }
 
@@ -1212,7 +1212,7 @@ namespace dralato.dlp.driver.interop
             {
                 return -1;
             }
-            var ptrFw = GCHandle.Alloc(percent, GCHandleType.Pinned);
+            var percentHandle = GCHandle.Alloc(percent, GCHandleType.Pinned);
             try
             {
                 return TrySendCommand(() =>
@@ -1224,8 +1224,8 @@ namespace dralato.dlp.driver.interop
             }
             finally
             {
-                if (ptrFw.IsAllocated)
-                    ptrFw.Free();
+                if (percentHandle.IsAllocated)
+                    percentHandle.Free();
             }
         }
 
